@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+namespace SealWebHost.Tests
+{
+    public class ProgramTests
+    {
+        private const string FeatureControl = @"Software\Microsoft\Internet Explorer\Main\FeatureControl\";
+
+        [Fact]
+        public void FirstArgumentChoosesTheMode()
+        {
+            Assert.Equal("level2", SealHostOptions.FromArgs(new[] { "level2" }).Mode);
+            SealHostOptions dianju = SealHostOptions.FromArgs(new[] { "DIANJU" });
+            Assert.Equal("dianju", dianju.Mode);
+            Assert.Null(dianju.FilePath);
+
+            string page = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Web", "SealIssue", "standard-seal-issue.html");
+            foreach (string[] args in new[] { null, new[] { "unknown" } })
+            {
+                SealHostOptions standard = SealHostOptions.FromArgs(args);
+                Assert.Equal("standard", standard.Mode);
+                Assert.Equal(page, standard.FilePath);
+            }
+        }
+
+        [Theory]
+        [InlineData(new[] { "level2" }, 7000)]
+        [InlineData(new[] { "dianju" }, 7000)]
+        [InlineData(new[] { "dianju", "ie8" }, 8000)]
+        [InlineData(new[] { "dianju", "x", "8000" }, 8000)]
+        public void StartWritesBrowserEmulation(string[] args, int expected)
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(FeatureControl, false);
+            MessageBoxes.Answer(DialogResult.No, () => RunMain(args), closeWindows: true);
+
+            string process = Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName);
+            Assert.Equal(expected, ReadValue(FeatureControl + "FEATURE_BROWSER_EMULATION", process));
+            Assert.Equal(0, ReadValue(FeatureControl + "FEATURE_LOCALMACHINE_LOCKDOWN", process));
+        }
+
+        [Fact]
+        public void DianjuStartWritesTrustedSitesAndZone()
+        {
+            const string settings = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\";
+            Registry.CurrentUser.DeleteSubKeyTree(settings + "ZoneMap", false);
+            Registry.CurrentUser.DeleteSubKeyTree(settings + "Zones", false);
+            MessageBoxes.Answer(DialogResult.No, () => RunMain(new[] { "dianju" }), closeWindows: true);
+
+            Assert.Equal(2, ReadValue(settings + @"ZoneMap\Domains\dianju.cn\auth", "http"));
+            Assert.Equal(2, ReadValue(settings + @"ZoneMap\Domains\dianju.cn\auth", "https"));
+            Assert.Equal("auth.dianju.cn", ReadValue(settings + @"ZoneMap\Ranges\Range22", ":Range"));
+            Assert.Equal(2, ReadValue(settings + @"ZoneMap\Ranges\Range22", "https"));
+            Assert.Equal(0, ReadValue(settings + @"Zones\2", "1200"));
+            Assert.Equal(3, ReadValue(settings + @"Zones\2", "2500"));
+        }
+
+        private static void RunMain(string[] args)
+        {
+            typeof(SealHostOptions).Assembly.GetType("SealWebHost.Program")
+                .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { args });
+        }
+
+        private static object ReadValue(string key, string name)
+        {
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(key))
+            {
+                return rk == null ? null : rk.GetValue(name);
+            }
+        }
+    }
+}

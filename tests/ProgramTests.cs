@@ -29,6 +29,12 @@ namespace SealWebHost.Tests
             }
         }
 
+        [Fact]
+        public void StandardPageShipsWithTheProgram()
+        {
+            Assert.True(File.Exists(SealHostOptions.FromArgs(null).FilePath));
+        }
+
         [Theory]
         [InlineData(new[] { "level2" }, 7000)]
         [InlineData(new[] { "dianju" }, 7000)]

@@ -40,10 +40,12 @@ namespace SealWebHost.Tests
                 AppDomain.Unload(domain);
             }
 
-            foreach (string dir in new[] { webHost, Path.GetDirectoryName(webHost) })
+            string root = Path.GetDirectoryName(webHost);
+            foreach (string dir in new[] { webHost, root })
             {
                 Assert.Contains(" from WebHost", File.ReadAllText(Path.Combine(dir, "Log", "SealWebHost.log")));
             }
+            Directory.Delete(root, true);
         }
 
         public sealed class LogWriter : MarshalByRefObject

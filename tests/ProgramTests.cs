@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -64,6 +66,28 @@ namespace SealWebHost.Tests
             Assert.Equal(2, ReadValue(settings + @"ZoneMap\Ranges\Range22", "https"));
             Assert.Equal(0, ReadValue(settings + @"Zones\2", "1200"));
             Assert.Equal(3, ReadValue(settings + @"Zones\2", "2500"));
+        }
+
+        [Fact]
+        public void StandardPasswordDialogRefusesAWrongPassword()
+        {
+            List<string> texts;
+            using (Timer typing = new Timer { Interval = 150 })
+            {
+                typing.Tick += delegate
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().Single(form => form.Text == "标准印章发放验证");
+                    TextBox password = dialog.Controls.OfType<TextBox>().Single();
+                    Button button = dialog.Controls.OfType<Button>().Single(b => b.Text == (password.Text == "" ? "确定" : "取消"));
+                    password.Text = password.Text == "" ? "wrong" : password.Text;
+                    button.PerformClick();
+                };
+                typing.Start();
+                texts = MessageBoxes.Answer(DialogResult.OK, () => RunMain(new[] { "standard" }));
+            }
+
+            Assert.Equal(new[] { "密码错误，请重新输入。" }, texts);
+            Assert.Empty(Application.OpenForms);
         }
 
         private static void RunMain(string[] args)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -35,12 +36,30 @@ namespace SealWebHost.Tests
                 prompts = MessageBoxes.Answer(DialogResult.No, form.Show);
             }
 
-            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "SealWebHost.log");
-            string line = File.ReadAllLines(log).Last(l => l.Contains("AuthComponentRegistered="));
+            string line = ReadLog().Split('\n').Last(l => l.Contains("AuthComponentRegistered="));
             Assert.Contains("[Dianju] AuthComponentRegistered=" + logged.Replace("EXE", exe), line);
             bool missing = logged.StartsWith("False");
             Assert.Equal(missing ? 1 : 0, prompts.Count);
             Assert.True(!missing || prompts[0].StartsWith("未检测到点聚“授权组件”。"));
+        }
+
+        [Fact]
+        public void OpenInBrowserHandsTheSiteToTheShell()
+        {
+            using (SealHostForm form = new SealHostForm(SealHostOptions.FromArgs(new[] { "dianju", "ie8" })))
+            {
+                MessageBoxes.Answer(DialogResult.No, form.Show);
+                Panel header = (Panel)typeof(SealHostForm).GetField("header", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Assert.Contains(header.Controls.OfType<Label>(), label => label.Text == "点聚授权（兼容模式）");
+                header.Controls.OfType<Button>().Single(button => button.Text == "浏览器打开").PerformClick();
+            }
+
+            Assert.Contains("[Dianju] OpenExternalBrowser target=http://auth.dianju.cn/KeyAuth/module/login/login.html", ReadLog());
+        }
+
+        private static string ReadLog()
+        {
+            return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "SealWebHost.log"));
         }
     }
 }

@@ -22,7 +22,6 @@ namespace SealWebHost
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
         private readonly List<MadeSeal> madeSeals = new List<MadeSeal>();
         private string encBmp;
-        private string bmpPath;
         private byte[] picture;
         private string pictureExtension;
         private int lastSeq;
@@ -43,10 +42,8 @@ namespace SealWebHost
         /// </summary>
         public string strbmpPath
         {
-            get { return bmpPath; }
             set
             {
-                bmpPath = value;
                 ResetContent();
                 string camera = Environment.GetEnvironmentVariable("SEAL_CAMERA_IMAGE");
                 if (value != "FROM_CAM" || string.IsNullOrEmpty(camera) || !File.Exists(camera))

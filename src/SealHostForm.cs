@@ -192,8 +192,7 @@ namespace SealWebHost
             // can put it back.
             restoreBounds = Bounds;
             // Uses the screen that currently holds the window, not always the primary screen.
-            Rectangle workingArea = Screen.FromHandle(Handle).WorkingArea;
-            Bounds = workingArea;
+            Bounds = Screen.FromHandle(Handle).WorkingArea;
             isWindowMaximized = true;
             maxButton.Text = "❐";
         }

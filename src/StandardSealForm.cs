@@ -160,9 +160,9 @@ namespace SealWebHost
                 Location = new Point(9, 9),
                 Size = new Size(200, 200)
             };
-            ((System.ComponentModel.ISupportInitialize)(sealControl)).BeginInit();
+            sealControl.BeginInit();
             sealFrame.Controls.Add(sealControl);
-            ((System.ComponentModel.ISupportInitialize)(sealControl)).EndInit();
+            sealControl.EndInit();
 
             writeButton = CreateActionButton("写入智能钥匙", Color.FromArgb(33, 180, 108), 160);
             writeButton.Location = new Point(215, 312);
@@ -330,8 +330,7 @@ namespace SealWebHost
                 // The bounds must be saved before they are replaced, or restoring would bring back
                 // the maximised size.
                 restoreBounds = Bounds;
-                Rectangle bounds = Screen.FromHandle(Handle).WorkingArea;
-                Bounds = bounds;
+                Bounds = Screen.FromHandle(Handle).WorkingArea;
                 isWindowMaximized = true;
                 maxButton.Text = "❐";
             }
@@ -605,7 +604,7 @@ namespace SealWebHost
 
         private static Button CreateHeaderButton(string text)
         {
-            Button button = new Button
+            return new Button
             {
                 Text = text,
                 Width = text.Length >= 5 ? 98 : 76,
@@ -623,12 +622,11 @@ namespace SealWebHost
                     MouseDownBackColor = Color.FromArgb(220, 235, 255)
                 }
             };
-            return button;
         }
 
         private static Button CreateWindowButton(string text)
         {
-            Button button = new Button
+            return new Button
             {
                 Text = text,
                 Width = 32,
@@ -646,7 +644,6 @@ namespace SealWebHost
                     MouseDownBackColor = Color.FromArgb(72, 255, 255, 255)
                 }
             };
-            return button;
         }
 
         private void Header_Paint(object sender, PaintEventArgs e)
